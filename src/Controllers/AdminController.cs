@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Data;
-using System.Data.Entity;
 using System;
 using System.IO;
 using System.Text.RegularExpressions;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.IO;
-using System.Data.Entity;
-using System.Data.Entity.Core.Objects;
 using Vidola_Prototype_2.Models;
 
 using System.Text.RegularExpressions;

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Vidola_Prototype_2.MvcApplication" Language="C#" %>
