@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds Vidola and serves it on http://127.0.0.1:$PORT/ (default 8080) until stopped.
+# Builds Vidola and serves it on http://127.0.0.1:$PORT/ (default 8080) until stopped, with the mail catcher.
 # SITE (default src) is the folder served; SKIP_BUILD=1 skips the build.
 set -eu
 cd "$(dirname "$0")"
@@ -8,6 +8,7 @@ SITE=$(realpath "${SITE:-src}")
 RUN=$SITE/obj/run
 [ -n "${SKIP_BUILD:-}" ] || dotnet build src -nologo -v q
 mkdir -p "$SITE/App_Data" "$SITE/Videos" "$SITE/Images/Downloads" "$RUN/tmp"
+MAIL_PORT=$(sed -n 's/.*key="SmtpPort" value="\([0-9]*\)".*/\1/p' "$SITE/Web.config")
 
 cat > "$RUN/nginx.conf" <<CONF
 user root;
@@ -38,7 +39,8 @@ http {
 CONF
 
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
+python3 -u -m smtpd -n -c DebuggingServer "127.0.0.1:$MAIL_PORT" > "$RUN/mail.log" 2>&1 &
 fastcgi-mono-server4 "/applications=/:$SITE/" "/socket=tcp:127.0.0.1:$((PORT + 1))" > "$RUN/fastcgi.log" 2>&1 &
 nginx -e "$RUN/error.log" -c "$RUN/nginx.conf" &
-echo "Vidola: http://127.0.0.1:$PORT/"
+echo "Vidola: http://127.0.0.1:$PORT/ (mail caught in $RUN/mail.log)"
 wait

@@ -34,6 +34,7 @@ namespace Vidola.Tests
 
             var liked = await member.Http.GetAsync("Users/LikeThis?vId=" + vId);
             Assert.Equal("/home/single?vid=" + vId, Visitor.Location(liked));
+            Assert.Contains("<span id=\"likes\">1</span>", await member.Follow(liked));
             Assert.Equal("2", await member.Http.GetStringAsync("Users/LikeVideo?vId=" + vId));
             Assert.Equal("false", await new Visitor().Http.GetStringAsync("Users/LikeVideo?vId=" + vId));
             Assert.Equal(2L, Visitor.Sql("SELECT Likes FROM VVideos WHERE VVideoId = $p0", vId));

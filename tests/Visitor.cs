@@ -46,6 +46,8 @@ namespace Vidola.Tests
             return await response.Content.ReadAsStringAsync();
         }
 
+        public Task<string> Follow(HttpResponseMessage redirect) => Page(redirect.Headers.Location.OriginalString);
+
         public static string Location(HttpResponseMessage response) =>
             response.Headers.Location?.OriginalString.ToLowerInvariant();
 

@@ -7,6 +7,7 @@ namespace Vidola_Prototype_2.Controllers
     using System.Net;
     using System;
     using System.Collections.Generic;
+    using System.Configuration;
 
     public class HomeController : Controller
     {
@@ -73,7 +74,7 @@ namespace Vidola_Prototype_2.Controllers
                 }
 
                 MailMessage message = new MailMessage();
-                SmtpClient smtp = new SmtpClient("smtp.gmail.com");
+                SmtpClient smtp = new SmtpClient(ConfigurationManager.AppSettings["SmtpHost"]);
                 message.Body = "You forgot your password but here are the credentials for you!\n\n Email: " + user.Email +
                     " \nUsername: " + user.Username + "\n Password: " + user.Hushhush;
                 message.From = new MailAddress(host);
@@ -82,9 +83,9 @@ namespace Vidola_Prototype_2.Controllers
                     message.To.Add(recipient);
                 }
                 message.Subject = "Forgot Password Request";
-                smtp.Port = 587;
+                smtp.Port = Int32.Parse(ConfigurationManager.AppSettings["SmtpPort"]);
                 smtp.Credentials = new NetworkCredential(fromMail, fromPassword);
-                smtp.EnableSsl = true;
+                smtp.EnableSsl = Boolean.Parse(ConfigurationManager.AppSettings["SmtpSsl"]);
                 smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
                 smtp.Send(message);
                 ViewBag.Message = "Sent";

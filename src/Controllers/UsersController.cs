@@ -190,13 +190,12 @@ namespace Vidola_Prototype_2.Controllers
                 return RedirectToAction("index", "Home");
             }
 
-            User newUser = new User();
+            User newUser = db.Users.Find(Int32.Parse(Session["UserId"].ToString()));
             newUser.Username = Request["username"];
             newUser.Email = Request["email"];
             newUser.Hushhush = Request["password"];
             newUser.MobileNumber = Request["mobile-number"];
 
-            db.Users.Add(newUser);
             db.SaveChanges();
 
             var checkforuser = db.Users.Where(u => u.Email.Equals(newUser.Email)).Select(u => new { u.UserId, u.Username, u.Email, u.Hushhush, u.MobileNumber });
