@@ -7,7 +7,7 @@ PORT=${PORT:-8080}
 SITE=$(realpath "${SITE:-src}")
 RUN=$SITE/obj/run
 [ -n "${SKIP_BUILD:-}" ] || dotnet build src -nologo -v q
-mkdir -p "$SITE/App_Data" "$SITE/Videos" "$SITE/Images/Downloads" "$RUN/tmp"
+mkdir -p "$SITE/App_Data" "$SITE/Videos" "$RUN/tmp"
 MAIL_PORT=$(sed -n 's/.*key="SmtpPort" value="\([0-9]*\)".*/\1/p' "$SITE/Web.config")
 
 cat > "$RUN/nginx.conf" <<CONF

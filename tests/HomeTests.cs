@@ -13,7 +13,11 @@ namespace Vidola.Tests
             for (int i = 0; i < 4; i++)
             {
                 titles[i] = Visitor.Unique("top");
-                await member.Like(await member.Upload(titles[i], 3), 3 + i);
+                long vId = await member.Upload(titles[i], 3);
+                for (int like = 0; like < 3 + i; like++)
+                {
+                    await member.Http.GetAsync("Users/LikeThis?vId=" + vId);
+                }
             }
 
             string home = await new Visitor().Page("");

@@ -66,14 +66,6 @@ namespace Vidola.Tests
             return (long)Sql("SELECT max(VVideoId) FROM VVideos WHERE Title = $p0", title);
         }
 
-        public async Task Like(long vId, int times)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                await Http.GetAsync("Users/LikeThis?vId=" + vId);
-            }
-        }
-
         /// <summary>Runs one statement on the test database, its values as parameters $p0, $p1…</summary>
         public static object Sql(string sql, params object[] values)
         {
