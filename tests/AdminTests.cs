@@ -1,3 +1,4 @@
+using System.Net;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -55,11 +56,16 @@ namespace Vidola.Tests
             Assert.Contains("by " + second.Name, home);
 
             Assert.Contains(edited, await admin.Page("Admin/Update?vId=" + editedId));
-            await admin.Post("Admin/UpdateVideo", ("vId", editedId.ToString()), ("title", edited + " by admin"),
+            var token = await admin.Token("Admin/Uploadnew");
+            await admin.Post("Admin/UpdateVideo", token, ("vId", editedId.ToString()), ("title", edited + " by admin"),
                 ("description", "changed"), ("video-link", "/Videos/y.mp4"), ("category", "2"));
-            await admin.Http.GetAsync("Admin/DeleteVideo?vId=" + deletedId);
+            Assert.Equal(HttpStatusCode.NotFound, (await admin.Http.GetAsync("Admin/DeleteVideo?vId=" + deletedId)).StatusCode);
+            await admin.Post("Admin/DeleteVideo?vId=" + deletedId, token);
             Assert.Contains("name=\"title\"", await admin.Page("Admin/Uploadnew"));
-            await admin.Upload(uploaded, 2, controller: "Admin");
+            long firstUpload = await admin.Upload(uploaded, 2, new byte[] { 1 }, new byte[] { 2 }, "Admin");
+            await admin.Upload(uploaded, 2, new byte[] { 3 }, new byte[] { 4 }, "Admin");
+            string thumbnail = (string)Visitor.Sql("SELECT ImgLink FROM VVideos WHERE VVideoId = $p0", firstUpload);
+            Assert.Equal(new byte[] { 2 }, await admin.Http.GetByteArrayAsync(thumbnail));
 
             home = await admin.Page("Admin/Adminhome");
             Assert.Contains(edited + " by admin", home);
@@ -77,7 +83,7 @@ namespace Vidola.Tests
 
             Assert.Equal("/", Visitor.Location(await member.Http.GetAsync("Admin/Adminhome")));
             Assert.Equal("/", Visitor.Location(await member.Http.GetAsync("Admin/Update?vId=" + vId)));
-            Assert.Equal("/", Visitor.Location(await visitor.Http.GetAsync("Admin/DeleteVideo?vId=" + vId)));
+            Assert.Equal("/", Visitor.Location(await member.Post("Admin/DeleteVideo?vId=" + vId, await member.Token())));
             Assert.Equal("/admin/signin", Visitor.Location(await visitor.Http.GetAsync("Admin/Uploadnew")));
             Assert.Equal(1L, Visitor.Sql("SELECT count(*) FROM VVideos WHERE VVideoId = $p0", vId));
         }

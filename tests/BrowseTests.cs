@@ -51,6 +51,7 @@ namespace Vidola.Tests
             string page = await new Visitor().Page("Home/Search?t=" + word);
 
             Assert.Contains(match, page);
+            Assert.Contains(match, await new Visitor().Page("Home/Search?t=" + word.ToUpper()));
             Assert.DoesNotContain(other, page);
         }
 

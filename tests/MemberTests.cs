@@ -37,8 +37,11 @@ namespace Vidola.Tests
         {
             var member = await Visitor.SignUp();
             byte[] video = { 1, 2, 3, 4 }, thumbnail = { 0xFF, 0xD8, 0xFF, 0xD9 };
-            long withFiles = await member.Upload(Visitor.Unique("Files "), 0, video, thumbnail);
+            string title = Visitor.Unique("Files ");
+            long withFiles = await member.Upload(title, 0, video, thumbnail);
+            await member.Upload(title, 0, new byte[] { 5 }, new byte[] { 6 });
             long without = await member.Upload(Visitor.Unique("bare"), 0);
+            Assert.Equal(0, await member.Upload(Visitor.Unique("text"), 0, video, videoName: "notes.txt"));
 
             string link = (string)Visitor.Sql("SELECT Link FROM VVideos WHERE VVideoId = $p0", withFiles);
             string imgLink = (string)Visitor.Sql("SELECT ImgLink FROM VVideos WHERE VVideoId = $p0", withFiles);
@@ -60,12 +63,17 @@ namespace Vidola.Tests
             string othersVideo = Visitor.Unique("others");
             await other.Upload(othersVideo, 2);
 
+            var othersToken = await other.Token();
             Assert.Equal("/users/uservideos", Visitor.Location(await other.Http.GetAsync("Users/Update?vId=" + keptId)));
-            Assert.Equal("/users/uservideos", Visitor.Location(await other.Http.GetAsync("Users/DeleteVideo?vId=" + keptId)));
-            Assert.Contains(edited, await owner.Page("Users/Update?vId=" + editedId));
-            await owner.Post("Users/UpdateVideo", ("vId", editedId.ToString()), ("title", edited + " renamed"),
+            Assert.Equal("/users/uservideos", Visitor.Location(await other.Post("Users/DeleteVideo?vId=" + keptId, othersToken)));
+            await other.Post("Users/UpdateVideo", othersToken, ("vId", keptId.ToString()), ("title", "taken"),
                 ("description", "new"), ("video-link", "/Videos/x.mp4"), ("category", "4"));
-            string page = await owner.Follow(await owner.Http.GetAsync("Users/DeleteVideo?vId=" + deletedId));
+            Assert.Equal(HttpStatusCode.NotFound, (await owner.Http.GetAsync("Users/DeleteVideo?vId=" + keptId)).StatusCode);
+            Assert.Contains(edited, await owner.Page("Users/Update?vId=" + editedId));
+            var token = await owner.Token();
+            await owner.Post("Users/UpdateVideo", token, ("vId", editedId.ToString()), ("title", edited + " renamed"),
+                ("description", "new"), ("video-link", "/Videos/x.mp4"), ("category", "4"));
+            string page = await owner.Follow(await owner.Post("Users/DeleteVideo?vId=" + deletedId, token));
             Assert.Contains(kept, page);
             Assert.Contains(edited + " renamed", page);
             Assert.DoesNotContain(deleted, page);
@@ -80,6 +88,8 @@ namespace Vidola.Tests
             var member = await Visitor.SignUp();
             string title = Visitor.Unique("mine"), name = Visitor.Unique("renamed");
             await member.Upload(title, 2);
+            // The same person's second account, with the address the member moves to
+            await new Visitor().Post("Users/AddUser", ("username", name), ("email", name + "@example.org"), ("password", "pw"), ("mobile-number", "1"));
 
             await member.Post("Users/ApplyProfileChanges", ("username", name), ("email", name + "@example.org"),
                 ("password", "changed"), ("mobile-number", "777"));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -51,19 +52,26 @@ namespace Vidola.Tests
         public static string Location(HttpResponseMessage response) =>
             response.Headers.Location?.OriginalString.ToLowerInvariant();
 
-        /// <summary>Posts the upload form as a browser does, an empty part for a file not chosen; returns the new video's id.</summary>
-        public async Task<long> Upload(string title, int category, byte[] video = null, byte[] thumbnail = null, string controller = "Users")
+        /// <summary>The anti-forgery field of the form on a page, as a browser posts it back.</summary>
+        public async Task<(string, string)> Token(string path = "Users/Uploadnew") => ("__RequestVerificationToken",
+            Regex.Match(await Page(path), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value);
+
+        /// <summary>Posts the upload form as a browser does, an empty part for a file not chosen; returns the new video's id, 0 for none.</summary>
+        public async Task<long> Upload(string title, int category, byte[] video = null, byte[] thumbnail = null, string controller = "Users",
+            string videoName = "clip.mp4")
         {
+            var (tokenName, token) = await Token(controller + "/Uploadnew");
             var form = new MultipartFormDataContent
             {
+                { new StringContent(token), tokenName },
                 { new StringContent(title), "title" },
                 { new StringContent("about " + title), "description" },
                 { new StringContent(category.ToString()), "category" },
-                { new ByteArrayContent(video ?? new byte[0]), "video", video == null ? "\"\"" : "clip.mp4" },
+                { new ByteArrayContent(video ?? new byte[0]), "video", video == null ? "\"\"" : videoName },
                 { new ByteArrayContent(thumbnail ?? new byte[0]), "thumbnail", thumbnail == null ? "\"\"" : "thumb.jpg" }
             };
             Assert.Equal(HttpStatusCode.Found, (await Http.PostAsync(controller + "/AddVideo", form)).StatusCode);
-            return (long)Sql("SELECT max(VVideoId) FROM VVideos WHERE Title = $p0", title);
+            return Sql("SELECT max(VVideoId) FROM VVideos WHERE Title = $p0", title) as long? ?? 0;
         }
 
         /// <summary>Runs one statement on the test database, its values as parameters $p0, $p1…</summary>

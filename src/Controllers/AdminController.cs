@@ -62,7 +62,7 @@ namespace Vidola_Prototype_2.Controllers
                 //If email or password is wrong, reload signin page   
                 if (results.Count() == 0)
                 {
-                    ViewBag.Error = "Sorry. We can't grant you access.";
+                    TempData["Error"] = "Sorry. We can't grant you access.";
                     Session["IsSignedIn"] = null;
                     Session["AdminId"] = null;
                     return RedirectToAction("Signin", ViewBag);
@@ -118,7 +118,7 @@ namespace Vidola_Prototype_2.Controllers
             //If email or password is wrong, reload signin page   
             if (results.Count() == 0)
             {
-                ViewBag.Error = "Sorry. We can't grant you access.";
+                TempData["Error"] = "Sorry. We can't grant you access.";
                 Session["IsSignedIn"] = null;
                 Session["Adminid"] = null;
                 return RedirectToAction("Signin", ViewBag);
@@ -189,6 +189,7 @@ namespace Vidola_Prototype_2.Controllers
             return View(model);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult UpdateVideo()
         {
             if (Session["AdminId"] == null)
@@ -206,6 +207,7 @@ namespace Vidola_Prototype_2.Controllers
             return RedirectToAction("adminhome", ViewBag);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeleteVideo(int vId)
         {
             if (Session["AdminId"] == null)
@@ -214,7 +216,10 @@ namespace Vidola_Prototype_2.Controllers
             }
             //Finds video that matches id and removes it from DB
             VVideo vvideo = db.VVideos.Find(vId);
-            db.VVideos.Remove(vvideo);
+            if (vvideo != null)
+            {
+                db.VVideos.Remove(vvideo);
+            }
             db.SaveChanges();
             ViewBag.deleted = 1;
             return RedirectToAction("adminhome", ViewBag);
@@ -240,6 +245,7 @@ namespace Vidola_Prototype_2.Controllers
             return View();
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult AddVideo()
         {
             if (Session["AdminId"] == null)
@@ -255,9 +261,14 @@ namespace Vidola_Prototype_2.Controllers
             var videoFile = Request.Files.Get(0);
             if (videoFile.FileName != "")
             { 
-                //Modifies filename to correct format
+                //Modifies filename to correct format, unique so that no other upload is overwritten
                 String filename = video.Title;
-                filename = ToFileNamePart(filename) + "_" + Path.GetFileName(videoFile.FileName);
+                filename = ToFileNamePart(filename) + "_" + Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(videoFile.FileName);
+                //Refuses a file that is not a video, which the server might run
+                if (Array.IndexOf(UsersController.VideoExtensions, Path.GetExtension(filename).ToLower()) < 0)
+                {
+                    return RedirectToAction("uploadnew");
+                }
                 //Saves video in Server folder and adds relative URL to database
                 var filePath = Server.MapPath("/Videos/" + filename);
                 video.Link = "/Videos/" + filename;
@@ -277,7 +288,7 @@ namespace Vidola_Prototype_2.Controllers
             if (thumbFile.FileName != "")
             {
                 String filenamethumb = video.Title;
-                filenamethumb = ToFileNamePart(filenamethumb) + ".jpg";
+                filenamethumb = ToFileNamePart(filenamethumb) + "_" + Guid.NewGuid().ToString("N") + ".jpg";
                 //Saves thumbnail in Server folder and adds relative URL to database
                 var thumbpath = Server.MapPath("/Images/Downloads/" + filenamethumb);
                 video.ImgLink = "/Images/Downloads/" + filenamethumb;

@@ -88,11 +88,11 @@ namespace Vidola_Prototype_2.Controllers
                 smtp.EnableSsl = Boolean.Parse(ConfigurationManager.AppSettings["SmtpSsl"]);
                 smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
                 smtp.Send(message);
-                ViewBag.Message = "Sent";
+                TempData["Message"] = "Sent";
             }
             catch (Exception error)
             {
-                ViewBag.Message = error.Message.ToString();
+                TempData["Message"] = error.Message.ToString();
             }
 
             return RedirectToAction("signin", "Users");
@@ -162,7 +162,7 @@ namespace Vidola_Prototype_2.Controllers
 
                 foreach (String tag in tagsInDB)
                 {
-                    if (t == tag)
+                    if (t?.ToLower() == tag)
                         com = true;
                 }
                 if (com == true)

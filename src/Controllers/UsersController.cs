@@ -30,6 +30,10 @@ namespace Vidola_Prototype_2.Controllers
             }
 
             VVideo video = db.VVideos.Find(vId);
+            if (video == null)
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
             video.Likes += 1;
             db.SaveChanges();
 
@@ -44,6 +48,10 @@ namespace Vidola_Prototype_2.Controllers
             }
 
             VVideo video = db.VVideos.Find(vId);
+            if (video == null)
+            {
+                return RedirectToAction("index", "Home");
+            }
             video.Likes += 1;
             db.SaveChanges();
 
@@ -153,7 +161,7 @@ namespace Vidola_Prototype_2.Controllers
 
             if (checkforuser.Count() == 0)
             {
-                ViewBag.Error = "Sorry. We can't grant you access.";
+                TempData["Error"] = "Sorry. We can't grant you access.";
                 Session["IsSignedIn"] = null;
                 Session["UserId"] = null;
                 Session["Username"] = null;
@@ -198,7 +206,7 @@ namespace Vidola_Prototype_2.Controllers
 
             db.SaveChanges();
 
-            var checkforuser = db.Users.Where(u => u.Email.Equals(newUser.Email)).Select(u => new { u.UserId, u.Username, u.Email, u.Hushhush, u.MobileNumber });
+            var checkforuser = db.Users.Where(u => u.UserId == newUser.UserId).Select(u => new { u.UserId, u.Username, u.Email, u.Hushhush, u.MobileNumber });
             User curuser = new User();
             foreach (var user in checkforuser)
             {
@@ -219,6 +227,7 @@ namespace Vidola_Prototype_2.Controllers
             }
             return View();
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult AddVideo()
         {
             if (Session["IsSignedIn"] == null)
@@ -240,7 +249,11 @@ namespace Vidola_Prototype_2.Controllers
                 {
                     uploadName = uploadName.Substring(cut + 1);
                 }
-                title = ReplaceInvalidFileNameChars(title.Replace(" ", "-").ToLower()) + "_" + ReplaceInvalidFileNameChars(uploadName);
+                title = ReplaceInvalidFileNameChars(title.Replace(" ", "-").ToLower()) + "_" + Guid.NewGuid().ToString("N") + "_" + ReplaceInvalidFileNameChars(uploadName);
+                if (Array.IndexOf(VideoExtensions, Path.GetExtension(title).ToLower()) < 0)
+                {
+                    return RedirectToAction("uploadnew");
+                }
                 string path = Server.MapPath("/Videos/" + title);
                 userVideo.Link = "/Videos/" + title;
                 file.SaveAs(path);
@@ -262,7 +275,7 @@ namespace Vidola_Prototype_2.Controllers
             if (file1.FileName != "")
             {
                 string title = userVideo.Title;
-                title = ReplaceInvalidFileNameChars(title.Replace(" ", "-").ToLower()) + ".jpg";
+                title = ReplaceInvalidFileNameChars(title.Replace(" ", "-").ToLower()) + "_" + Guid.NewGuid().ToString("N") + ".jpg";
                 string path = Server.MapPath("/Images/Downloads/" + title);
                 userVideo.ImgLink = "/Images/Downloads/" + title;
                 file1.SaveAs(path);
@@ -278,6 +291,9 @@ namespace Vidola_Prototype_2.Controllers
 
             return RedirectToAction("uservideos");
         }
+
+        //The only kinds of file kept as a video: the server serves them and runs none of them
+        internal static readonly string[] VideoExtensions = { ".mp4", ".m4v", ".webm", ".ogv", ".ogg", ".mov", ".avi", ".mkv" };
 
         private static string ReplaceInvalidFileNameChars(string name)
         {
@@ -342,6 +358,7 @@ namespace Vidola_Prototype_2.Controllers
 
         }
         
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult UpdateVideo()
         {
 
@@ -351,6 +368,10 @@ namespace Vidola_Prototype_2.Controllers
             }
 
             VVideo userVideo = db.VVideos.Find(Int32.Parse(Request["vId"]));
+            if (userVideo.UserId != Int32.Parse(Session["UserId"].ToString()))
+            {
+                return RedirectToAction("uservideos");
+            }
 
             userVideo.Title = Request["title"];
 
@@ -367,6 +388,7 @@ namespace Vidola_Prototype_2.Controllers
 
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult DeleteVideo(int vId)
         {
             if (Session["UserId"] == null)

@@ -21,7 +21,7 @@ namespace Vidola_Prototype_2.Models
         /// Email must be supplied, and the message shown for a badly formed value is set here.
         /// </summary>
         [Required(ErrorMessage = "Email Address is required"),
-        DataType(DataType.EmailAddress, ErrorMessage = "Please enter a valid email address.")]
+        EmailAddress(ErrorMessage = "Please enter a valid email address.")]
         public string Email { get; set; }
 
         public int? Type { get; set; }
