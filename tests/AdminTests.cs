@@ -18,10 +18,15 @@ namespace Vidola.Tests
         }
 
         [Fact]
-        public async Task AdminsSignInThroughTheFormOrLoginAdmin()
+        public async Task AdminsSignInCommentAndSignOut()
         {
             var (admin, home) = await SignInAdmin();
             Assert.Contains("<h2>All videos</h2>", home);
+            long vId = await admin.Upload(Visitor.Unique("watched"), 2, controller: "Admin");
+            await admin.Post("Users/AddComment?vId=" + vId, ("comment", "admin comment"));
+            Assert.Contains("<b>" + admin.Name + "</b> ", await admin.Page("Home/Single?vId=" + vId));
+            await admin.Http.GetAsync("Users/Signout");
+            Assert.Equal("/", Visitor.Location(await admin.Http.GetAsync("Admin/Adminhome")));
 
             var again = await new Visitor().Post("Admin/LoginAdmin", ("email", admin.Email), ("password", admin.Password));
             Assert.Equal("/admin/adminhome", Visitor.Location(again));

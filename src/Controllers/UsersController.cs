@@ -72,7 +72,7 @@ namespace Vidola_Prototype_2.Controllers
 
             comment.DateTime = DateTime.Today.ToString("dd/MM/yy");
             comment.VVideoId = vId;
-            comment.UserId = Int32.Parse(Session["UserId"].ToString());
+            comment.UserId = Int32.Parse((Session["UserId"] ?? Session["AdminId"]).ToString());
             db.Comments.Add(comment);
 
             db.SaveChanges();
@@ -114,6 +114,7 @@ namespace Vidola_Prototype_2.Controllers
             Session["IsSignedIn"] = null;
             Session["UserId"] = null;
             Session["Username"] = null;
+            Session["AdminId"] = null;
             return RedirectToAction("index", "Home");
         }
         public ActionResult AddUser()
