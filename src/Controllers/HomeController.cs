@@ -38,7 +38,7 @@ namespace Vidola_Prototype_2.Controllers
 
             bool isUserExist;
             string email = Request["email"];
-            isUserExist = db.Users.Where(u => u.Email == email).Select(u => new { UserId = u.UserId, Username = u.Username, Hushhush = u.Hushhush }).Count() > 0 ? true : false;
+            isUserExist = db.Users.Where(u => u.Email == email).Select(u => new { UserId = u.UserId, Username = u.Username, Hushhush = u.Hushhush }).Count() > 0;
             User user = new User();
 
             if (isUserExist == false)
@@ -59,15 +59,15 @@ namespace Vidola_Prototype_2.Controllers
 
             try
             {
-                string host = "sender@mail.example";
+                string senderAddress = "sender@mail.example";
                 string fromMail = "sender@mail.example";
                 string fromPassword = "<smtp-password>";
                 string toMail = email;
 
                 MailAddressCollection recipients = new MailAddressCollection();
 
-                string[] multi = toMail.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string address in multi)
+                string[] addresses = toMail.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string address in addresses)
                 {
                     MailAddress toAddress = new MailAddress(address, "Custom display name");
                     recipients.Add(toAddress);
@@ -77,7 +77,7 @@ namespace Vidola_Prototype_2.Controllers
                 SmtpClient smtp = new SmtpClient(ConfigurationManager.AppSettings["SmtpHost"]);
                 message.Body = "You forgot your password but here are the credentials for you!\n\n Email: " + user.Email +
                     " \nUsername: " + user.Username + "\n Password: " + user.Hushhush;
-                message.From = new MailAddress(host);
+                message.From = new MailAddress(senderAddress);
                 foreach (MailAddress recipient in recipients)
                 {
                     message.To.Add(recipient);
@@ -92,7 +92,7 @@ namespace Vidola_Prototype_2.Controllers
             }
             catch (Exception error)
             {
-                TempData["Message"] = error.Message.ToString();
+                TempData["Message"] = error.Message;
             }
 
             return RedirectToAction("signin", "Users");
@@ -104,9 +104,9 @@ namespace Vidola_Prototype_2.Controllers
                 .Select(v => new { VVideoId = v.VVideoId });
 
             VVideo video = new VVideo();
-            foreach (var videos in videoQuery)
+            foreach (var videoRow in videoQuery)
             {
-                video = db.VVideos.Find(videos.VVideoId);
+                video = db.VVideos.Find(videoRow.VVideoId);
             }
 
             var query = from v in db.VVideos
@@ -117,16 +117,16 @@ namespace Vidola_Prototype_2.Controllers
 
             List<User> userList = new List<User>();
             List<Comment> comments = new List<Comment>();
-            foreach (var u in query)
+            foreach (var commentRow in query)
             {
-                Comment cmt = db.Comments.Find(u.CommentId);
+                Comment cmt = db.Comments.Find(commentRow.CommentId);
                 comments.Add(cmt);
 
                 var userquery = db.Users.Where(p => p.UserId == cmt.UserId).Select(p => new { UserId = p.UserId, Username = p.Username });
                 foreach (var usr in userquery)
                 {
-                    User usrr = db.Users.Find(usr.UserId);
-                    userList.Add(usrr);
+                    User commenter = db.Users.Find(usr.UserId);
+                    userList.Add(commenter);
                 }
             }
 
@@ -158,14 +158,14 @@ namespace Vidola_Prototype_2.Controllers
                 VVideo vd = db.VVideos.Find(videoRow.VVideoId);
                 String title = vd.Title.ToLower();
                 String[] tagsInDB = title.Split(new char[] { ' ' });
-                bool com = false;
+                bool found = false;
 
                 foreach (String tag in tagsInDB)
                 {
                     if (t?.ToLower() == tag)
-                        com = true;
+                        found = true;
                 }
-                if (com == true)
+                if (found == true)
                 {
                     videos.Add(vd);
                     var userQuery = db.Users.Where(u => u.UserId == vd.UserId)
@@ -192,36 +192,36 @@ namespace Vidola_Prototype_2.Controllers
 
         public ActionResult Index()
         {
-            var sad = db.VVideos.Select(v => new { VVideoId = v.VVideoId, Likes = v.Likes });
-            var vidss = new List<VVideo>();
-            foreach (var a in sad)
+            var likesQuery = db.VVideos.Select(v => new { VVideoId = v.VVideoId, Likes = v.Likes });
+            var rankedVideos = new List<VVideo>();
+            foreach (var videoRow in likesQuery)
             {
-                VVideo vidss1 = new VVideo();
-                vidss1.VVideoId = a.VVideoId;
-                vidss1.Likes = a.Likes;
-                vidss.Add(vidss1);
+                VVideo rankedVideo = new VVideo();
+                rankedVideo.VVideoId = videoRow.VVideoId;
+                rankedVideo.Likes = videoRow.Likes;
+                rankedVideos.Add(rankedVideo);
             }
 
-            for (int i = 0; i < vidss.Count(); i++)
+            for (int i = 0; i < rankedVideos.Count(); i++)
             {
-                for (int y = 0; y < i; y++)
+                for (int j = 0; j < i; j++)
                 {
-                    if (vidss[i].Likes > vidss[y].Likes && vidss[i].Likes.HasValue && vidss[y].Likes.HasValue)
+                    if (rankedVideos[i].Likes > rankedVideos[j].Likes && rankedVideos[i].Likes.HasValue && rankedVideos[j].Likes.HasValue)
                     {
-                        VVideo temp = vidss[i];
-                        vidss[i] = vidss[y];
-                        vidss[y] = temp;
+                        VVideo temp = rankedVideos[i];
+                        rankedVideos[i] = rankedVideos[j];
+                        rankedVideos[j] = temp;
                     }
                 }
             }
 
-            List<VVideo> videoss = new List<VVideo>();
+            List<VVideo> videos = new List<VVideo>();
             List<User> users = new List<User>();
 
-            for (int count = 0; count < 3 && count < vidss.Count; count++)
+            for (int count = 0; count < 3 && count < rankedVideos.Count; count++)
             {
-                VVideo videoResult = db.VVideos.Find(vidss[count].VVideoId);
-                videoss.Add(videoResult);
+                VVideo videoResult = db.VVideos.Find(rankedVideos[count].VVideoId);
+                videos.Add(videoResult);
 
                 var userQuery = db.Users.Where(u => u.UserId == videoResult.UserId)
                     .Select(u => new { UserId = u.UserId, Username = u.Username });
@@ -238,7 +238,7 @@ namespace Vidola_Prototype_2.Controllers
                 video = null,
                 comments = null,
                 users = users,
-                videos = videoss
+                videos = videos
             };
             return View(result);
         }
@@ -252,13 +252,13 @@ namespace Vidola_Prototype_2.Controllers
                 return View(ViewBag);
             }
 
-            List<VVideo> videoss = new List<VVideo>();
+            List<VVideo> videos = new List<VVideo>();
             List<User> users = new List<User>();
 
             foreach (var videoRow in videosQuery)
             {
                 VVideo videoResult = db.VVideos.Find(videoRow.VVideoId);
-                videoss.Add(videoResult);
+                videos.Add(videoResult);
 
                 var userQuery = db.Users.Where(u => u.UserId == videoResult.UserId)
                     .Select(u => new { UserId = u.UserId, Username = u.Username });
@@ -275,7 +275,7 @@ namespace Vidola_Prototype_2.Controllers
                 video = null,
                 comments = null,
                 users = users,
-                videos = videoss
+                videos = videos
             };
             return View(result);
         }
