@@ -91,7 +91,7 @@ namespace Vidola_Prototype_2.Controllers
 
         public ActionResult LoginAdmin()
         {
-            if (Session["Adminid"] != null)
+            if (Session["AdminId"] != null)
             {
                 return RedirectToAction("Index", "Home");
             }
@@ -120,7 +120,7 @@ namespace Vidola_Prototype_2.Controllers
             {
                 TempData["Error"] = "Sorry. We can't grant you access.";
                 Session["IsSignedIn"] = null;
-                Session["Adminid"] = null;
+                Session["AdminId"] = null;
                 return RedirectToAction("Signin", ViewBag);
             }
             else
@@ -255,7 +255,7 @@ namespace Vidola_Prototype_2.Controllers
             //Creates a new instance of video and Instantiates user inputs
             VVideo video = new VVideo();
             video.Title = Regex.Replace(Request["title"], @"\s+", " ");
-            video.Description = Regex.Replace(Request["description"], @"\s+", " "); ;
+            video.Description = Regex.Replace(Request["description"], @"\s+", " ");
            
             //Checks if a file was posted
             var videoFile = Request.Files.Get(0);

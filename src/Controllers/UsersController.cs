@@ -140,7 +140,7 @@ namespace Vidola_Prototype_2.Controllers
                 curuser = db.Users.Find(user.UserId);
             }
 
-            Session["isSignedIn"] = 1;
+            Session["IsSignedIn"] = 1;
             Session["UserId"] = curuser.UserId;
             Session["Username"] = curuser.Username;
 
@@ -153,11 +153,8 @@ namespace Vidola_Prototype_2.Controllers
             {
                 return RedirectToAction("index", "Home");
             }
-            User newUser = new User();
-
             string email = Request["email"];
             string hushhush = Request["password"];
-            string mobilenumber = Request["mobile-number"];
             var checkforuser = db.Users.Where(u => u.Email.Equals(email) && u.Hushhush.Equals(hushhush)).Select(u => new {u.UserId, u.Username, u.Email, u.Hushhush, u.MobileNumber });
 
             if (checkforuser.Count() == 0)
@@ -169,13 +166,13 @@ namespace Vidola_Prototype_2.Controllers
                 return RedirectToAction("signin");
             }
 
-            User curuser = new User(); ;
+            User curuser = new User();
             foreach (var user in checkforuser)
             {
                 curuser = db.Users.Find(user.UserId);
             }
 
-            Session["isSignedIn"] = 1;
+            Session["IsSignedIn"] = 1;
             Session["UserId"] = curuser.UserId;
             Session["Username"] = curuser.Username;
             return RedirectToAction("uploadnew");
@@ -214,7 +211,7 @@ namespace Vidola_Prototype_2.Controllers
                 curuser = db.Users.Find(user.UserId);
             }
 
-            Session["isSignedIn"] = 1;
+            Session["IsSignedIn"] = 1;
             Session["UserId"] = curuser.UserId;
             Session["Username"] = curuser.Username;
 
@@ -323,10 +320,10 @@ namespace Vidola_Prototype_2.Controllers
                 VVideo video = db.VVideos.Find(uservideo.VVideoId);
                 videos.Add(video);
 
-                var curUser = db.Users.Where(u => u.UserId == video.UserId).Select(u => new { u.UserId, u.Username});
-                foreach (var curuser in curUser)
+                var userQuery = db.Users.Where(u => u.UserId == video.UserId).Select(u => new { u.UserId, u.Username});
+                foreach (var userRow in userQuery)
                 {
-                    User user = db.Users.Find(curuser.UserId);
+                    User user = db.Users.Find(userRow.UserId);
                     users.Add(user);
                 }
             }
